@@ -284,5 +284,7 @@ public class PoliceScript : MonoBehaviour
     {
         atDestination = false;
         target = home;
+        headingHome = true;
+        agent.SetDestination(home.position);
     }
 }

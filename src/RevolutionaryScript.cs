@@ -178,9 +178,8 @@ public class RevolutionaryScript : MonoBehaviour
     {
         hasStarted = true;
 
-        // Distance is truncated to int when stored, so a later lamp whose distance has the same
-        // whole part can still replace the choice; 2.9 then 2.3 picks 2.3.
-        int dist = 1000000;
+        // The nearest working lamp wins; 2.9 then 2.3 picks 2.3.
+        float dist = 1000000;
         int stor = 0;
 
         for (int i = 0; i < worldManager.streetlights.Count; i++)
@@ -190,7 +189,7 @@ public class RevolutionaryScript : MonoBehaviour
                 float d = Vector3.Distance(transform.position, worldManager.streetlights[i].position);
                 if(d < dist)
                 {
-                    dist = (int)d;
+                    dist = d;
                     stor = i;
                 }
             }

@@ -156,8 +156,8 @@ public class StreetlightScript : MonoBehaviour
         Color c = hitSprite.color;
         c.a = a;
         hitSprite.color = c;
-        // This also parents to brokenStreetlightHolder, the same holder used by Break.
-        transform.SetParent(worldManager.brokenStreetlightHolder, true);
+        // Moves the lamp back under workingStreetlightHolder keeping its world position.
+        transform.SetParent(worldManager.workingStreetlightHolder, true);
 
         corona.sprite = worldManager.normalLampSprite;
     }
