@@ -182,7 +182,7 @@ namespace UnityEngine
         public void StartCoroutine(IEnumerator routine)
         {
             coroutines.Add((routine, 0));
-            Resume(coroutines.Count - 1);
+            Resume(routine);
         }
 
         public void StopAllCoroutines()
@@ -190,9 +190,9 @@ namespace UnityEngine
             coroutines.Clear();
         }
 
-        void Resume(int i)
+        /// <summary>Runs the routine to its next yield, unless it was stopped meanwhile.</summary>
+        void Resume(IEnumerator routine)
         {
-            IEnumerator routine = coroutines[i].routine;
             bool more = routine.MoveNext();
             int at = coroutines.FindIndex(c => c.routine == routine);
             if (at < 0)
@@ -207,9 +207,8 @@ namespace UnityEngine
         {
             foreach (var c in coroutines.ToList())
             {
-                int i = coroutines.IndexOf(c);
-                if (i >= 0 && Time.time >= c.resumeAt - 0.0001f)
-                    Resume(i);
+                if (coroutines.Contains(c) && Time.time >= c.resumeAt - 0.0001f)
+                    Resume(c.routine);
             }
         }
 
