@@ -57,11 +57,11 @@ namespace UnityEngine
             return g;
         }
 
-        /// <summary>Takes the object and its children out of the scene at the end of the frame.</summary>
+        /// <summary>Takes a game object and its children out of the scene at the end of the frame;
+        /// the scripts destroy nothing else.</summary>
         public static void Destroy(Object obj)
         {
-            GameObject g = obj as GameObject ?? (obj as Component)?.gameObject;
-            if (g != null)
+            if (obj is GameObject g)
                 Engine.destroyed.Add(g);
         }
     }
