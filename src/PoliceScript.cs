@@ -141,8 +141,8 @@ public class PoliceScript : MonoBehaviour
     }
 
     /// <summary>
-    /// If no hideout is active, stor stays 0 and index 0 is deactivated and spawnCount still drops
-    /// by one.
+    /// Closes the hideout only if it is the one committed to and still open, so a unit arriving
+    /// after another closed it closes nothing else and spawnCount does not drop again.
     /// </summary>
     public void DestroyClosestSpawn()
     {
@@ -163,14 +163,18 @@ public class PoliceScript : MonoBehaviour
             }
         }
 
-        worldManager.revSpawns[stor].SetActive(false);
-        worldManager.spawnCount--;
+        if (worldManager.revSpawns[stor].activeSelf && worldManager.revSpawns[stor].GetComponent<RevolutionarySpawn>().worldSpace == target)
+        {
+            worldManager.revSpawns[stor].SetActive(false);
+            worldManager.spawnCount--;
+        }
         ReturnHome();
         worldManager.DestroyPoliceGUI();
     }
 
     /// <summary>
-    /// Picks the nearest broken lamp; with none broken, stor stays 0 and lamp 0 is repaired.
+    /// Repairs the lamp only if it is the one committed to and still broken, so a unit arriving
+    /// after another repaired it repairs no other lamp.
     /// </summary>
     public void RepairStreetlight()
     {
@@ -190,7 +194,8 @@ public class PoliceScript : MonoBehaviour
             }
         }
 
-        worldManager.streetlights[stor].GetComponent<LinkScript>().link.Repair();
+        if (worldManager.streetlights[stor] == target && worldManager.streetlights[stor].GetComponent<LinkScript>().link.broken)
+            worldManager.streetlights[stor].GetComponent<LinkScript>().link.Repair();
         ReturnHome();
         worldManager.DestroyTechGUI();
     }

@@ -202,8 +202,11 @@ public class GameTests
         int open = Open()[0];
         world.revSpawns[3 - open].SetActive(true);
         int spawnCount = world.spawnCount;
+        // A second officer sent along arrives after the hideout is closed and closes no other.
+        PoliceScript second = UnityEngine.Object.Instantiate(world.policeman.gameObject, world.policeman.transform.position, Quaternion.identity).GetComponent<PoliceScript>();
         Vector3 at = world.revSpawns[open].GetComponent<RevolutionarySpawn>().worldSpace.position;
         Click(0, at.x + 1, at.z);
+        second.NewDestination(world.policeman.target);
         Scenes.Wait(25);
         Assert.Equal(new[] { 3 - open }, Open());
         Assert.Equal(spawnCount - 1, world.spawnCount);
@@ -219,10 +222,15 @@ public class GameTests
         Round(Calm);
         StreetlightScript lamp = Scenes.lamps[3];
         lamp.Break();
+        Scenes.lamps[2].Break();
+        // A second technician sent along arrives after the lamp is repaired and repairs no other.
+        PoliceScript second = UnityEngine.Object.Instantiate(world.technician.gameObject, world.technician.transform.position, Quaternion.identity).GetComponent<PoliceScript>();
         Scenes.Wait(3);
         Click(1, lamp.transform.position.x + 0.5f, lamp.transform.position.z);
+        second.NewDestination(world.technician.target);
         Scenes.Wait(15);
         Assert.False(lamp.broken);
+        Assert.True(Scenes.lamps[2].broken);
         Assert.Same(world.normalLampSprite, Corona(lamp).sprite);
         Assert.True(Layer(lamp, "MapTop3(Clone)").color.a >= 1 && Layer(lamp, "MapLow3(Clone)").color.a >= 1);
         Assert.True(Vector3.Distance(world.technician.transform.position, world.technician.home.position) < 0.1f);
