@@ -146,13 +146,12 @@ public class PoliceScript : MonoBehaviour
     /// </summary>
     public void DestroyClosestSpawn()
     {
-        bool at = true;
         float temp = 10000;        
         int stor = 0;
         // The 10000 start distance acts as "none found"; hideouts farther away are never chosen.
         for (int i = 0; i < worldManager.revSpawns.Count; i++)
         {
-            if (worldManager.revSpawns[i].activeSelf == at)
+            if (worldManager.revSpawns[i].activeSelf)
             {
                 float dist = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
                 if (dist < temp)
@@ -178,12 +177,11 @@ public class PoliceScript : MonoBehaviour
     /// </summary>
     public void RepairStreetlight()
     {
-        bool br = true;
         float temp = 10000;
         int stor = 0;
         for (int i = 0; i < worldManager.streetlights.Count; i++)
         {
-            if (worldManager.streetlights[i].GetComponent<LinkScript>().link.broken == br)
+            if (worldManager.streetlights[i].GetComponent<LinkScript>().link.broken)
             {
                 float dist = Vector3.Distance(transform.position, worldManager.streetlights[i].position);
                 if (dist < temp)
@@ -207,14 +205,13 @@ public class PoliceScript : MonoBehaviour
     public IEnumerator CheckDistToSpawn()
     {
         //Go to closest spawn
-        bool at = true;
         float dist = 10000;
         int stor = 0;
         if (!technician)
         {
             for (int i = 0; i < worldManager.revSpawns.Count; i++)
             {
-                if (worldManager.revSpawns[i].activeSelf == at)
+                if (worldManager.revSpawns[i].activeSelf)
                 {
                     float dd = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
                     if (dd < dist)
@@ -229,7 +226,7 @@ public class PoliceScript : MonoBehaviour
         {
             for (int i = 0; i < worldManager.streetlights.Count; i++)
             {
-                if (worldManager.streetlights[i].GetComponent<LinkScript>().link.broken == at)
+                if (worldManager.streetlights[i].GetComponent<LinkScript>().link.broken)
                 {
                     float dd = Vector3.Distance(transform.position, worldManager.streetlights[i].position);
                     if (dd < dist)
@@ -278,7 +275,7 @@ public class PoliceScript : MonoBehaviour
         else
         {
             ReturnHome();
-            if (technician == true)
+            if (technician)
                 worldManager.DestroyTechGUI();
             else
                 worldManager.DestroyPoliceGUI();

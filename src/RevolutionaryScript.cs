@@ -50,13 +50,12 @@ public class RevolutionaryScript : MonoBehaviour
             SetTarget();
 
         //Target has been destroyed
-        bool at = true;
         // Every revEvaluateTimer seconds a unit whose lamp was broken by others picks the nearest
         // working lamp instead.
         if(evaluateTimer <= 0)
         {
             //Re-evaluate
-            if (target.GetComponent<LinkScript>().link.broken == at)
+            if (target.GetComponent<LinkScript>().link.broken)
                 SetTarget();
 
             evaluateTimer = worldManager.revEvaluateTimer;

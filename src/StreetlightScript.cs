@@ -48,15 +48,14 @@ public class StreetlightScript : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        bool ck = true;
-        if (breakTest == ck)
+        if (breakTest)
         {
             // Debug key: with breakTest on, pressing B breaks this lamp.
             if (Input.GetKeyDown("b"))
                 Break();
         }
 
-        if (broken == ck)
+        if (broken)
         {
             // When broken, layers fade one after another: top first, then low, then the corona.
             if (top.color.a > 0)

@@ -73,12 +73,10 @@ public class WorldManager : MonoBehaviour {
 	// Update is called once per frame
 	public virtual void Update ()
 	{
-		bool broken;
-        broken = true;
         int totalBroken = 0;
         foreach (Transform streetlight in streetlights)
         {
-            if (streetlight.gameObject.GetComponent<LinkScript>().link.broken == broken)
+            if (streetlight.gameObject.GetComponent<LinkScript>().link.broken)
             {
                 totalBroken++;
             }
@@ -152,7 +150,7 @@ public class WorldManager : MonoBehaviour {
 
         if(!hasFinished)
         {
-			if (spawnStreetlightTool == true)
+			if (spawnStreetlightTool)
 			{
 				RaycastHit hit;
 				if (Input.GetMouseButtonDown (0)) {
@@ -212,7 +210,7 @@ public class WorldManager : MonoBehaviour {
             // Picks one slot at random. If that slot is already active, nothing opens this cycle
             // and the full timer still restarts. The chance of a miss grows as more slots open.
             int v = Random.Range(0, revSpawns.Count);
-            if (revSpawns[v].activeSelf == false)
+            if (!revSpawns[v].activeSelf)
             {
                 revSpawns[v].SetActive(true);
                 spawnCount++;
