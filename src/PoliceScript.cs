@@ -146,25 +146,25 @@ public class PoliceScript : MonoBehaviour
     /// </summary>
     public void DestroyClosestSpawn()
     {
-        float temp = 10000;        
-        int stor = 0;
+        float closestDist = 10000;        
+        int closest = 0;
         // The 10000 start distance acts as "none found"; hideouts farther away are never chosen.
         for (int i = 0; i < worldManager.revSpawns.Count; i++)
         {
             if (worldManager.revSpawns[i].activeSelf)
             {
                 float dist = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
-                if (dist < temp)
+                if (dist < closestDist)
                 {
-                    temp = dist;
-                    stor = i;
+                    closestDist = dist;
+                    closest = i;
                 }
             }
         }
 
-        if (worldManager.revSpawns[stor].activeSelf && worldManager.revSpawns[stor].GetComponent<RevolutionarySpawn>().worldSpace == target)
+        if (worldManager.revSpawns[closest].activeSelf && worldManager.revSpawns[closest].GetComponent<RevolutionarySpawn>().worldSpace == target)
         {
-            worldManager.revSpawns[stor].SetActive(false);
+            worldManager.revSpawns[closest].SetActive(false);
             worldManager.spawnCount--;
         }
         ReturnHome();
@@ -177,23 +177,23 @@ public class PoliceScript : MonoBehaviour
     /// </summary>
     public void RepairStreetlight()
     {
-        float temp = 10000;
-        int stor = 0;
+        float closestDist = 10000;
+        int closest = 0;
         for (int i = 0; i < worldManager.streetlights.Count; i++)
         {
             if (worldManager.streetlights[i].GetComponent<LinkScript>().link.broken)
             {
                 float dist = Vector3.Distance(transform.position, worldManager.streetlights[i].position);
-                if (dist < temp)
+                if (dist < closestDist)
                 {
-                    temp = dist;
-                    stor = i;
+                    closestDist = dist;
+                    closest = i;
                 }
             }
         }
 
-        if (worldManager.streetlights[stor] == target && worldManager.streetlights[stor].GetComponent<LinkScript>().link.broken)
-            worldManager.streetlights[stor].GetComponent<LinkScript>().link.Repair();
+        if (worldManager.streetlights[closest] == target && worldManager.streetlights[closest].GetComponent<LinkScript>().link.broken)
+            worldManager.streetlights[closest].GetComponent<LinkScript>().link.Repair();
         ReturnHome();
         worldManager.DestroyTechGUI();
     }
@@ -206,18 +206,18 @@ public class PoliceScript : MonoBehaviour
     {
         //Go to closest spawn
         float dist = 10000;
-        int stor = 0;
+        int closest = 0;
         if (!technician)
         {
             for (int i = 0; i < worldManager.revSpawns.Count; i++)
             {
                 if (worldManager.revSpawns[i].activeSelf)
                 {
-                    float dd = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
-                    if (dd < dist)
+                    float d = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
+                    if (d < dist)
                     {
-                        dist = dd;
-                        stor = i;
+                        dist = d;
+                        closest = i;
                     }
                 }
             }
@@ -228,11 +228,11 @@ public class PoliceScript : MonoBehaviour
             {
                 if (worldManager.streetlights[i].GetComponent<LinkScript>().link.broken)
                 {
-                    float dd = Vector3.Distance(transform.position, worldManager.streetlights[i].position);
-                    if (dd < dist)
+                    float d = Vector3.Distance(transform.position, worldManager.streetlights[i].position);
+                    if (d < dist)
                     {
-                        dist = dd;
-                        stor = i;
+                        dist = d;
+                        closest = i;
                     }
                 }
             }
@@ -240,12 +240,12 @@ public class PoliceScript : MonoBehaviour
 
         wandering = true;
         agent.speed = worldManager.wanderSpeed;
-        float wc = .25f;
+        float searchRadius = .25f;
         // The loop runs 0.25 longer per step and stops at dist or 2.5, so at most 9 two-second
         // steps; a target 1 unit away gives 3 steps.
-        while (wc < dist && wc < 2.5f)
+        while (searchRadius < dist && searchRadius < 2.5f)
         {
-            wc += .25f;
+            searchRadius += .25f;
 
             float minMax = .5f;
             Vector3 newDest = transform.position;
@@ -264,9 +264,9 @@ public class PoliceScript : MonoBehaviour
         if (dist < 2.5f)
         {
             if (!technician)
-                target = worldManager.revSpawns[stor].GetComponent<RevolutionarySpawn>().worldSpace.transform;
+                target = worldManager.revSpawns[closest].GetComponent<RevolutionarySpawn>().worldSpace.transform;
             else
-                target = worldManager.streetlights[stor].transform;
+                target = worldManager.streetlights[closest].transform;
 
             agent.SetDestination(target.position);
 

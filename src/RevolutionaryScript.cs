@@ -179,7 +179,7 @@ public class RevolutionaryScript : MonoBehaviour
 
         // The nearest working lamp wins; 2.9 then 2.3 picks 2.3.
         float dist = 1000000;
-        int stor = 0;
+        int closest = 0;
 
         for (int i = 0; i < worldManager.streetlights.Count; i++)
         {
@@ -189,13 +189,13 @@ public class RevolutionaryScript : MonoBehaviour
                 if(d < dist)
                 {
                     dist = d;
-                    stor = i;
+                    closest = i;
                 }
             }
         }
 
-        // If every lamp is broken, stor stays 0 and the unit heads for lamp 0.
-        target = worldManager.streetlights[stor];
+        // If every lamp is broken, closest stays 0 and the unit heads for lamp 0.
+        target = worldManager.streetlights[closest];
         agent.SetDestination(target.position);
     }
 }

@@ -170,15 +170,15 @@ public class WorldManager : MonoBehaviour {
 							// The GUI marker is made first because SetPoliceDestinationGUI
 							// destroys the previous marker and world destination. The new world
 							// object is then recorded so the next click removes it.
-							GameObject v = SetPoliceDestinationGUI (hit.point);
+							GameObject marker = SetPoliceDestinationGUI (hit.point);
 							// The world-space destination is parented under destinationHolder,
 							// keeping its world position, and is the target handed to the unit.
-							GameObject NewV = Instantiate (policeDestination, hit.point, transform.rotation);
-							v.GetComponent<DestinationScript> ().worldSpace = NewV.transform;
+							GameObject destination = Instantiate (policeDestination, hit.point, transform.rotation);
+							marker.GetComponent<DestinationScript> ().worldSpace = destination.transform;
 
-							NewV.transform.SetParent (destinationHolder, true);
-							instantiatedPoliceDestinationInWorld = NewV;
-							policeman.NewDestination (NewV.transform);
+							destination.transform.SetParent (destinationHolder, true);
+							instantiatedPoliceDestinationInWorld = destination;
+							policeman.NewDestination (destination.transform);
 						}
 					}
 				}
@@ -186,12 +186,12 @@ public class WorldManager : MonoBehaviour {
 				if (Input.GetMouseButtonDown (1)) {
 					if (Physics.Raycast (Camera.main.ScreenPointToRay (Input.mousePosition), out hit, 100)) {
 						if (hit.collider.gameObject.layer != 8) {
-							GameObject v = SetTechnicianDestinationGUI (hit.point);
-							GameObject NewV = Instantiate (technicianDestination, hit.point, transform.rotation);
-							v.GetComponent<DestinationScript> ().worldSpace = NewV.transform;
-							NewV.transform.SetParent (destinationHolder, true);
-							instantiatedTechnicianDestinationInWorld = NewV;
-							technician.NewDestination (NewV.transform);
+							GameObject marker = SetTechnicianDestinationGUI (hit.point);
+							GameObject destination = Instantiate (technicianDestination, hit.point, transform.rotation);
+							marker.GetComponent<DestinationScript> ().worldSpace = destination.transform;
+							destination.transform.SetParent (destinationHolder, true);
+							instantiatedTechnicianDestinationInWorld = destination;
+							technician.NewDestination (destination.transform);
 						}
 					}
 
@@ -209,10 +209,10 @@ public class WorldManager : MonoBehaviour {
         {
             // Picks one slot at random. If that slot is already active, nothing opens this cycle
             // and the full timer still restarts. The chance of a miss grows as more slots open.
-            int v = Random.Range(0, revSpawns.Count);
-            if (!revSpawns[v].activeSelf)
+            int slot = Random.Range(0, revSpawns.Count);
+            if (!revSpawns[slot].activeSelf)
             {
-                revSpawns[v].SetActive(true);
+                revSpawns[slot].SetActive(true);
                 spawnCount++;
             }
         }
