@@ -153,7 +153,7 @@ public class PoliceScript : MonoBehaviour
         {
             if (worldManager.revSpawns[i].activeSelf)
             {
-                float dist = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
+                float dist = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.position);
                 if (dist < closestDist)
                 {
                     closestDist = dist;
@@ -213,7 +213,7 @@ public class PoliceScript : MonoBehaviour
             {
                 if (worldManager.revSpawns[i].activeSelf)
                 {
-                    float d = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.transform.position);
+                    float d = Vector3.Distance(transform.position, worldManager.revSpawns[i].GetComponent<RevolutionarySpawn>().worldSpace.position);
                     if (d < dist)
                     {
                         dist = d;
@@ -264,7 +264,7 @@ public class PoliceScript : MonoBehaviour
         if (dist < 2.5f)
         {
             if (!technician)
-                target = worldManager.revSpawns[closest].GetComponent<RevolutionarySpawn>().worldSpace.transform;
+                target = worldManager.revSpawns[closest].GetComponent<RevolutionarySpawn>().worldSpace;
             else
                 target = worldManager.streetlights[closest].transform;
 

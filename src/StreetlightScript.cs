@@ -39,7 +39,7 @@ public class StreetlightScript : MonoBehaviour
         GameObject c = Instantiate(coronaPrefab, transform, false);
         // The corona is moved under coronaHolder keeping its world position.
         c.transform.SetParent(coronaHolder, true);
-        corona = c.gameObject.GetComponent<Image>();
+        corona = c.GetComponent<Image>();
 
         // The corona prefab must contain a child named "HitSprite" with an Image, or Start fails.
         hitSprite = c.transform.Find("HitSprite").GetComponent<Image>();

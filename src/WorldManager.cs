@@ -59,7 +59,7 @@ public class WorldManager : MonoBehaviour {
         Collider[] lights = streetlightPositionHolder.GetComponentsInChildren<Collider>();
         foreach (Collider light in lights)
         {
-            streetlights.Add(light.gameObject.transform);
+            streetlights.Add(light.transform);
         }
         // Opens one random spawn at once and counts it below, so spawnCount starts at 1 toward
         // spawnMax. This throws if revSpawns is empty.
