@@ -129,18 +129,16 @@ public class StreetlightScript : MonoBehaviour
     /// </summary>
     public void Hit()
     {
-        float a = 1;
         Color c = hitSprite.color;
-        c.a = a;
+        c.a = 1;
         hitSprite.color = c;
     }
 
     public void Break()
     {
         broken = true;
-        float a = 0;
         Color c = hitSprite.color;
-        c.a = a;
+        c.a = 0;
         hitSprite.color = c;
         // Moves the lamp under brokenStreetlightHolder keeping its world position.
         transform.SetParent(worldManager.brokenStreetlightHolder, true);
@@ -151,9 +149,8 @@ public class StreetlightScript : MonoBehaviour
     public void Repair()
     {
         broken = false;
-        float a = 0;
         Color c = hitSprite.color;
-        c.a = a;
+        c.a = 0;
         hitSprite.color = c;
         // Moves the lamp back under workingStreetlightHolder keeping its world position.
         transform.SetParent(worldManager.workingStreetlightHolder, true);
