@@ -177,7 +177,7 @@ public class RevolutionaryScript : MonoBehaviour
     {
         hasStarted = true;
 
-        // The nearest working lamp wins; 2.9 then 2.3 picks 2.3.
+        // The nearest working lamp wins.
         float dist = 1000000;
         int closest = 0;
 
